@@ -57,9 +57,8 @@ public class Disc : MonoBehaviour {
 			break;
 			
 			case 2: // disappear
-				// The step is +0.3, so the alpha goes from 0.7 up to 1.0 and does not fade out.
-				// The disc stays visible after this.
-				float alpha2 = (float)Tweening.Linear(timeTemp, 0.7f, 0.3d, stateLength);
+				// The alpha fades from 0.7 to 0 while the scale settles from 1.2 to 1.
+				float alpha2 = (float)Tweening.Linear(timeTemp, 0.7f, -0.7d, stateLength);
 				float scale2 = (float)Tweening.CubicEaseIn(timeTemp, 1.2f, -0.2f, stateLength);
 				
 				if(timeElapsed >= stateLength)
@@ -103,10 +102,18 @@ public class Disc : MonoBehaviour {
 	
 	public void Call(float _x, float _y)
 	{
+		this.transform.localPosition = new Vector3(_x, _y);
+		this.isActive = true;
+		this.animationState = 1;
+		this.timeElapsed = 0f;
 	}
 	
 	public void Rotate()
 	{
+		this.isActive = true;
+		this.lastRotatePosition = this.transform.rotation.eulerAngles.z;
+		this.animationState = 3;
+		this.timeElapsed = 0f;
 	}
 	
 	public void Remove()

@@ -549,7 +549,7 @@ public class Game : TactictosScreen {
 				break;
 			case "RIGHT_UP" :
 				if (tempCol >= (stageCol - 1)) {
-					thirdMarble = FindMarble(tempCol, tempRow + 1);
+					thirdMarble = FindMarble(tempCol, tempRow - 1);
 					isStuck = true;
 				} else if (tempRow <= 0) {
 					secondMarble = FindMarble(tempCol + 1, tempRow);
@@ -575,7 +575,7 @@ public class Game : TactictosScreen {
 				break;
 			case "LEFT_UP" :
 				if (tempCol <= 0) {
-					thirdMarble = FindMarble(tempCol, tempRow + 1);
+					thirdMarble = FindMarble(tempCol, tempRow - 1);
 					isStuck = true;
 				} else if (tempRow <= 0) {
 					secondMarble = FindMarble(tempCol - 1, tempRow);
@@ -601,7 +601,7 @@ public class Game : TactictosScreen {
 				break;
 			case "UP_LEFT" :
 				if (tempRow <= 0) {
-					thirdMarble = FindMarble(tempCol + 1, tempRow);
+					thirdMarble = FindMarble(tempCol - 1, tempRow);
 					isStuck = true;
 				} else if (tempCol <= 0) {
 					secondMarble = FindMarble(tempCol, tempRow - 1);
@@ -614,7 +614,7 @@ public class Game : TactictosScreen {
 				break;
 			case "DOWN_RIGHT" :
 				if (tempRow >= (stageRow - 1)) {
-					thirdMarble = FindMarble(tempCol - 1, tempRow);
+					thirdMarble = FindMarble(tempCol + 1, tempRow);
 					isStuck = true;
 				} else if (tempCol >= (stageCol - 1)) {
 					secondMarble = FindMarble(tempCol, tempRow + 1);

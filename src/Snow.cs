@@ -43,8 +43,7 @@ public class Snow : MonoBehaviour {
 
 		Vector3 pos = this.transform.position;
 
-		// The integer Random.Range(-1, 1) returns only -1 or 0, so flakes spawn at x ≤ 0 only.
-		pos.x = Random.Range(0f, 1f) * (areaWidth / 2) * Random.Range(-1, 1);
+		pos.x = Random.Range(0f, 1f) * (areaWidth / 2) * Random.Range(-1f, 1f);
 		// They start 0 to 99 units above the top edge so they do not all show up at once.
 		pos.y = areaHeight / 2 + Random.Range(0, 100);
 
@@ -102,7 +101,7 @@ public class Snow : MonoBehaviour {
 		// is not called, so each flake keeps its speed and wind.
 		if(pos.x < -(areaWidth / 2) || pos.x > (areaWidth / 2) || pos.y < -(areaHeight / 2))
 		{
-			pos.x = Random.Range(0f, 1f) * (areaWidth / 2) * Random.Range(-1, 1);
+			pos.x = Random.Range(0f, 1f) * (areaWidth / 2) * Random.Range(-1f, 1f);
 			pos.y = areaHeight / 2 + 50f;
 		}
 

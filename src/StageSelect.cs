@@ -83,8 +83,7 @@ public class StageSelect : TactictosScreen {
     // straight back to Title without a tap sound.
     if (Input.GetKeyDown(KeyCode.Escape)) {
       if (onStageSelect) {
-        animationState = 5;
-        timeElapsed = 0;
+        OnBackButtonClick();
       } else {
         _main.ChangeScreen("Title");
       }

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class QuitGameConfirmation : Confirmation {
+  protected override void OnYesButtonTouch() {
+    _soundManager.PlaySFX("SFX_BUTTON_TAP");
+    Application.Quit();
+  }
+}

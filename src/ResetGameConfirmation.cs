@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class ResetGameConfirmation : Confirmation {
+  protected override void OnYesButtonTouch() {
+    _soundManager.PlaySFX("SFX_BUTTON_TAP");
+    SaveManager.RESET();
+    Hide();
+  }
+}
