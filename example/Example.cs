@@ -40,9 +40,7 @@ public static class Example {
         target.GetComponent<TapGesture>().Tap();
         break;
       case "swipe":
-        Marble marble = words.Length == 4 ? FindMarble(int.Parse(words[1]), int.Parse(words[2])) : null;
-        if (marble == null) return "no marble there: swipe COL ROW DIR\n";
-        Swipe(marble, words[3]);
+        if (words.Length != 4 || !Swipe(int.Parse(words[1]), int.Parse(words[2]), words[3])) return "no marble there: swipe COL ROW DIR\n";
         break;
       case "key":
         if (argument != "escape") return "only key escape is known\n";
@@ -61,12 +59,13 @@ public static class Example {
     }
   }
 
-  static Marble FindMarble(int col, int row) {
-    return UnityEngine.Object.FindObjectsOfType<Marble>().FirstOrDefault(m => m.col == col && m.row == row);
-  }
-
-  /// <summary>Presses the marble, pans each leg of DIR (e.g. UP_RIGHT) past the spin tolerance and lets go.</summary>
-  static void Swipe(Marble marble, string direction) {
+  /// <summary>
+  /// Presses the marble at col, row, pans each leg of direction (e.g. UP_RIGHT) past the spin
+  /// tolerance and lets go. False when no marble is there.
+  /// </summary>
+  public static bool Swipe(int col, int row, string direction) {
+    Marble marble = UnityEngine.Object.FindObjectsOfType<Marble>().FirstOrDefault(m => m.col == col && m.row == row);
+    if (marble == null) return false;
     marble.GetComponent<PressGesture>().Press();
     PanGesture pan = marble.GetComponent<PanGesture>();
     float length = Global.SPIN_TOLERANCE * 2f;
@@ -79,6 +78,7 @@ public static class Example {
       }
     }
     pan.CompletePan();
+    return true;
   }
 
   /// <summary>
