@@ -14,7 +14,7 @@ public abstract class Confirmation : MonoBehaviour {
 
   void Start() {
     _soundManager = GameObject.Find("SoundManager").GetComponent<SoundManager>();
-    yesButton.OnClick += OnYesButtonTouch;
+    yesButton.OnClick += OnYesButtonClick;
     noButton.OnClick += OnNoButtonClick;
   }
 
@@ -33,5 +33,5 @@ public abstract class Confirmation : MonoBehaviour {
     gameObject.SetActive(false);
   }
 
-  protected abstract void OnYesButtonTouch();
+  protected abstract void OnYesButtonClick();
 }

@@ -1,7 +1,7 @@
 using UnityEngine;
 
 public class ResetGameConfirmation : Confirmation {
-  protected override void OnYesButtonTouch() {
+  protected override void OnYesButtonClick() {
     _soundManager.PlaySFX("SFX_BUTTON_TAP");
     SaveManager.RESET();
     Hide();
