@@ -128,16 +128,11 @@ public class JobTests : Play {
 
   [Fact]
   public void Game_ReadsTheStageFromStageDesign() {
-    SaveManager.EASY_STAGE_STATUS[1] = "white";
-    string screen = Do("click Play", "click Easy", "click Stage 2");
+    string screen = OpenEasyStage(2);
 
-    XmlElement stage = Stages().Single(s => s.GetAttribute("level") == "easy" && s.GetAttribute("id") == "1");
-    int cols = int.Parse(stage.GetAttribute("col"));
-    int rows = int.Parse(stage.GetAttribute("row"));
-    string[] puzzle = Colors(stage, "puzzle");
+    XmlElement stage = Stage("easy", 1);
     string[] goals = Colors(stage, "goal");
-    var board = Enumerable.Range(0, rows).Select(r => string.Join(" ", Enumerable.Range(0, cols).Select(c => puzzle[c * rows + r])));
-    Assert.Equal(board, Board(screen));
+    Assert.Equal(XmlBoard(stage), Board(screen));
     Assert.Equal(goals.SelectMany(g => new[] { "goal_" + g, "goal_" + g }), Lines(screen, "Key"));
     Assert.Equal(goals.Select(g => g + "_hint"), Lines(screen, "Goal Strip").Select(strip => strip.Split(' ')[0]));
     Assert.Equal("  Best: \"" + stage.GetAttribute("move") + "\"", Line(screen, "Best"));
@@ -147,8 +142,7 @@ public class JobTests : Play {
 
   [Fact]
   public void Game_ATwoLegSwipeTurnsTheGroupAndAStraightOneOrOneOverTheEdgeDoesNot() {
-    SaveManager.EASY_STAGE_STATUS[1] = "white";
-    string[] before = Board(Do("click Play", "click Easy", "click Stage 2"));
+    string[] before = Board(OpenEasyStage(2));
 
     Assert.True(Example.Swipe(0, 0, "RIGHT_DOWN"));
     Example.Wait(0.1f);
@@ -167,8 +161,7 @@ public class JobTests : Play {
 
   [Fact]
   public void Game_ClearingShinesThenShowsGoldSavesAndOpensTheNextStage() {
-    SaveManager.EASY_STAGE_STATUS[1] = "white";
-    Do("click Play", "click Easy", "click Stage 2");
+    OpenEasyStage(2);
     OneTwistFromSolved();
 
     Example.Swipe(1, 1, "DOWN_LEFT");
@@ -188,8 +181,7 @@ public class JobTests : Play {
 
   [Fact]
   public void StageClear_NextReplayAndMenu() {
-    SaveManager.EASY_STAGE_STATUS[1] = "white";
-    Do("click Play", "click Easy", "click Stage 2");
+    OpenEasyStage(2);
     OneTwistFromSolved();
     Do("swipe 1 1 DOWN_LEFT", "wait 2");
 
@@ -213,8 +205,7 @@ public class JobTests : Play {
 
   [Fact]
   public void Game_RestartPauseAndTheMuteButtons() {
-    SaveManager.EASY_STAGE_STATUS[1] = "white";
-    string start = Do("click Play", "click Easy", "click Stage 2");
+    string start = OpenEasyStage(2);
     string restarted = Do("swipe 0 0 RIGHT_DOWN", "click Restart");
     Assert.Equal(Board(start), Board(restarted));
     Assert.Equal("  Moves: \"0\"", Line(restarted, "Moves"));
@@ -240,7 +231,7 @@ public class JobTests : Play {
 
   [Fact]
   public void Tutorial_LeadsThroughTheTwoSwipesToTheClear() {
-    string first = Do("click Play", "click Easy", "click Stage 1");
+    string first = OpenEasyStage(1);
     Assert.Equal("  Tutorial Text: \"" + Language.Get("TUTORIAL_1") + "\"", Line(first, "Tutorial Text"));
     Assert.Equal("  Tutorial Text: \"" + Language.Get("TUTORIAL_4") + "\"", Line(Do("tap Tutorial", "tap Tutorial", "tap Tutorial"), "Tutorial Text"));
 
@@ -298,16 +289,6 @@ public class JobTests : Play {
     Assert.Equal(new[] { 0f, 0f }, Object.FindObjectsOfType<BGMChannel>().Select(channel => channel.audio.volume));
     sound.StopBGM("BGM_MAIN");
     Assert.Equal(new[] { false, true }, Object.FindObjectsOfType<BGMChannel>().Select(channel => channel.isPlaying));
-  }
-
-  internal static XmlElement[] Stages() {
-    var xml = new XmlDocument();
-    xml.LoadXml(((TextAsset)Resources.Load("StageDesign")).text);
-    return xml.GetElementsByTagName("stage").Cast<XmlElement>().ToArray();
-  }
-
-  internal static string[] Colors(XmlElement stage, string part) {
-    return stage.SelectNodes(part + "/color").Cast<XmlNode>().Select(color => color.InnerText).ToArray();
   }
 
   static string[] Lines(string screen, string name) {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Xml;
 using UnityEngine;
 using Xunit;
 
@@ -49,6 +50,34 @@ public abstract class Play : IDisposable {
 
   protected static T Find<T>(string name) where T : Component {
     return GameObject.Find(name).GetComponent<T>();
+  }
+
+  /// <summary>Opens the easy stage (1-based) in the save if it is locked and starts it from the Title.</summary>
+  protected static string OpenEasyStage(int stage) {
+    if (SaveManager.EASY_STAGE_STATUS[stage - 1] == "black") SaveManager.EASY_STAGE_STATUS[stage - 1] = "white";
+    return Do("click Play", "click Easy", "click Stage " + stage);
+  }
+
+  /// <summary>The stages of the shipped StageDesign.xml.</summary>
+  protected static XmlElement[] Stages() {
+    var xml = new XmlDocument();
+    xml.LoadXml(((TextAsset)Resources.Load("StageDesign")).text);
+    return xml.GetElementsByTagName("stage").Cast<XmlElement>().ToArray();
+  }
+
+  protected static XmlElement Stage(string level, int id) {
+    return Stages().Single(s => s.GetAttribute("level") == level && s.GetAttribute("id") == id.ToString());
+  }
+
+  protected static string[] Colors(XmlElement stage, string part) {
+    return stage.SelectNodes(part + "/color").Cast<XmlNode>().Select(color => color.InnerText).ToArray();
+  }
+
+  /// <summary>The stage's puzzle as show prints a board: top row first, colours listed column by column.</summary>
+  protected static string[] XmlBoard(XmlElement stage) {
+    int cols = int.Parse(stage.GetAttribute("col")), rows = int.Parse(stage.GetAttribute("row"));
+    string[] puzzle = Colors(stage, "puzzle");
+    return Enumerable.Range(0, rows).Select(r => string.Join(" ", Enumerable.Range(0, cols).Select(c => puzzle[c * rows + r]))).ToArray();
   }
 
   /// <summary>Recolours the board from its keys so that the twist DOWN_LEFT on column 1, row 1 solves it.</summary>

@@ -47,11 +47,6 @@ public class Rules : Play {
     Assert.All(colors.Values, count => Assert.Equal(lineLength, count));
   }
 
-  void OpenEasyStage(int stage) {
-    SaveManager.EASY_STAGE_STATUS[stage - 1] = SaveManager.EASY_STAGE_STATUS[stage - 1] == "black" ? "white" : SaveManager.EASY_STAGE_STATUS[stage - 1];
-    Do("click Play", "click Easy", "click Stage " + stage);
-  }
-
   [Fact]
   public void EachOfTheEightDirectionsTurnsItsGroupAndMovesItsMarbles() {
     OpenEasyStage(2);
@@ -92,7 +87,7 @@ public class Rules : Play {
   public void ABrokenLineCountsAgainAndOnlyAllLinesClearWithSilverAboveBestKeepingAStoredGold() {
     SaveManager.EASY_STAGE_STATUS[2] = "gold";
     OpenEasyStage(3);
-    Assert.Equal("row", JobTests.Stages().Single(s => s.GetAttribute("level") == "easy" && s.GetAttribute("id") == "2").GetAttribute("type"));
+    Assert.Equal("row", Stage("easy", 2).GetAttribute("type"));
     OneTwistFromSolved();
     // Four turns of one group bring the board back with its top row whole: the first time it counts,
     // and after it was broken it counts again.
@@ -168,7 +163,7 @@ public class Rules : Play {
 
   [Fact]
   public void EveryShippedStageFollowsTheRulesAndLoads() {
-    XmlElement[] stages = JobTests.Stages();
+    XmlElement[] stages = Stages();
     Assert.Equal(72, stages.Length);
     foreach (string level in new[] { "easy", "normal", "hard" }) {
       Assert.Equal(Enumerable.Range(0, 24).Select(i => i.ToString()), stages.Where(s => s.GetAttribute("level") == level).Select(s => s.GetAttribute("id")));
@@ -176,7 +171,7 @@ public class Rules : Play {
     foreach (XmlElement stage in stages) {
       int cols = int.Parse(stage.GetAttribute("col")), rows = int.Parse(stage.GetAttribute("row"));
       bool byRow = stage.GetAttribute("type") == "row";
-      string[] puzzle = JobTests.Colors(stage, "puzzle"), goals = JobTests.Colors(stage, "goal");
+      string[] puzzle = Colors(stage, "puzzle"), goals = Colors(stage, "goal");
       Assert.InRange(cols, 3, 5);
       Assert.InRange(rows, 3, 5);
       Assert.Equal(cols * rows, puzzle.Length);
@@ -201,11 +196,9 @@ public class Rules : Play {
       Do(navigation[level]);
       Game game = Find<Game>("Game");
       foreach (XmlElement stage in stages.Where(s => s.GetAttribute("level") == level)) {
-        int cols = int.Parse(stage.GetAttribute("col")), rows = int.Parse(stage.GetAttribute("row"));
-        string[] puzzle = JobTests.Colors(stage, "puzzle");
         string screen = Example.Show();
         Assert.Equal("  Stage Info: \"Stage " + (int.Parse(stage.GetAttribute("id")) + 1) + "\"", Line(screen, "Stage Info"));
-        Assert.Equal(Enumerable.Range(0, rows).Select(r => string.Join(" ", Enumerable.Range(0, cols).Select(c => puzzle[c * rows + r]))), Board(screen));
+        Assert.Equal(XmlBoard(stage), Board(screen));
         game.NextStage();
         Example.Wait(0.5f);
       }
