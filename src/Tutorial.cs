@@ -430,6 +430,14 @@ public class Tutorial : MonoBehaviour
 	public void Call()
 	{
 		tutorialID = 0;
+		tutorialText.text = tutorialScriptAr[tutorialID];
+		tutorialText_shadow.text = tutorialScriptAr[tutorialID];
+		tapAnywhereText.text = Language.Get("TUTORIAL_TAP_CONTINUE");
+		tapAnywhereText_shadow.text = Language.Get("TUTORIAL_TAP_CONTINUE");
+		tutorialFinger.color = new Color(1f, 1f, 1f, 0f);
+		tutorialArrow.color = new Color(1f, 1f, 1f, 0f);
+		onFingerAnim = false;
+		GetComponent<BoxCollider>().enabled = true;
 		bubble_text.color = new Color(1f, 1f, 1f, 0f);
 		tutorialText.color = new Color(1f, 1f, 1f, 0f);
 		tutorialText_shadow.color = new Color(1f, 1f, 1f, 0f);

@@ -234,6 +234,13 @@ public class JobTests : Play {
     string first = OpenEasyStage(1);
     Assert.Equal("  Tutorial Text: \"" + Language.Get("TUTORIAL_1") + "\"", Line(first, "Tutorial Text"));
     Assert.Equal("  Tutorial Text: \"" + Language.Get("TUTORIAL_4") + "\"", Line(Do("tap Tutorial", "tap Tutorial", "tap Tutorial"), "Tutorial Text"));
+    string restarted = Do("click Restart", "wait 1");
+    Assert.Equal("  Tutorial Text: \"" + Language.Get("TUTORIAL_1") + "\"", Line(restarted, "Tutorial Text"));
+    Assert.Equal("  Tap Text: \"" + Language.Get("TUTORIAL_TAP_CONTINUE") + "\"", Line(restarted, "Tap Text"));
+    Assert.Null(Line(restarted, "Finger"));
+    Assert.Null(Line(restarted, "Arrow"));
+    Assert.Equal("  Tutorial Text: \"" + Language.Get("TUTORIAL_2") + "\"", Line(Do("tap Tutorial"), "Tutorial Text"));
+    Do("tap Tutorial", "tap Tutorial");
 
     string ignored = Do("tap Tutorial", "swipe 1 1 UP_RIGHT", "swipe 0 1 DOWN_LEFT");
     Assert.Equal("  Tutorial Text: \"" + Language.Get("TUTORIAL_4") + "\"", Line(ignored, "Tutorial Text"));
@@ -250,6 +257,7 @@ public class JobTests : Play {
     Assert.Equal("  Gold Marble: gold_marble", Line(end, "Gold Marble"));
     Assert.Equal("gold", SaveManager.EASY_STAGE_STATUS[0]);
     Assert.Equal("white", SaveManager.EASY_STAGE_STATUS[1]);
+    Assert.Equal("  Tutorial Text: \"" + Language.Get("TUTORIAL_1") + "\"", Line(Do("click Replay", "wait 1"), "Tutorial Text"));
   }
 
   [Fact]
