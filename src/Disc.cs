@@ -87,7 +87,8 @@ public class Disc : MonoBehaviour {
 			break;
 
 			case 4: // Rotate disappear
-				float alpha4 = (float)Tweening.Linear(timeTemp, 1d, -1d, stateLength);
+				// The alpha fades from the 0.7 that state 3 ends at.
+				float alpha4 = (float)Tweening.Linear(timeTemp, 0.7d, -0.7d, stateLength);
 
 				if(timeElapsed >= stateLength)
 				{

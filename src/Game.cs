@@ -180,11 +180,13 @@ public class Game : TactictosScreen {
 				// when moves are at most the stored best.
 				if (brightnessElapsed >= brightnessLength) {
 					if (endlessMode) {
-						brightnessAnimationState = 2;
-						brightnessElapsed = 0;
-
 						_soundManager.PlaySFX("SFX_STAGE_CLEAR_1");
 						SetRandomStage();
+
+						// Reset in SetRandomStage hides the overlay, so it is shown again to fade out.
+						_brightness.GetComponent<MeshRenderer>().enabled = true;
+						brightnessAnimationState = 2;
+						brightnessElapsed = 0;
 					} else {
 						brightnessAnimationState = 2;
 						brightnessElapsed = 0;
@@ -220,9 +222,6 @@ public class Game : TactictosScreen {
 				_brightness.color = new Color(1, 1, 1, apha_3);
 				// The board is rebuilt while the overlay is fully opaque, so the swap is hidden.
 				if (brightnessElapsed >= brightnessLength) {
-					brightnessAnimationState = 4;
-					brightnessElapsed = 0;
-
 					_gameSprite.localPosition = new Vector3(0, 0, 0);
 					_stageClear.Remove();
 
@@ -231,6 +230,11 @@ public class Game : TactictosScreen {
 					} else {
 						SetStage();
 					}
+
+					// Reset hides the overlay, so it is shown again for the fade-out.
+					_brightness.GetComponent<MeshRenderer>().enabled = true;
+					brightnessAnimationState = 4;
+					brightnessElapsed = 0;
 				}
 				break;
 			case 4:
@@ -884,18 +888,17 @@ public class Game : TactictosScreen {
 	}
 	
 	/// <summary>
-	/// Linear scan over every marble. If no marble matches, the last marble scanned is returned
-	/// rather than null, so callers always get a marble back.
+	/// Linear scan over every marble. If no marble matches, null is returned.
 	/// </summary>
 	Marble FindMarble(int _col, int _row) {
 		Marble result = null;
 		foreach(GameObject _marble in marbleAr) {
 			result = _marble.GetComponent<Marble>();
 			if (result.row == _row && result.col == _col) {
-				break;
+				return result;
 			}
 		}
-		return result;
+		return null;
 	}
 
 	/// <summary>
@@ -956,6 +959,7 @@ public class Game : TactictosScreen {
 					if (forthMarble != null) {
 						float x4 = (float)Tweening.Linear(current, forthMarble.fromX, forthMarble.destinationX / 2, stateLength / 2);
 						float y4 = (float)Tweening.Linear(current, forthMarble.fromY, forthMarble.destinationY / 2, stateLength / 2);
+						forthMarble.transform.position = new Vector3(x4, y4);
 					}
 					
 					if (current >= stateLength / 2) {
@@ -1228,8 +1232,8 @@ public class Game : TactictosScreen {
 		int hintIndex = 0;
 		GameObject hintObj;
 		Marble tmpMarble;
-		for (int i = 0; i < stageCol; i++) {
-			for (int j = 0; j < stageRow; j++) {
+		for (int i = 0; i < (STAGE_TYPE == ROW ? stageRow : stageCol); i++) {
+			for (int j = 0; j < (STAGE_TYPE == ROW ? stageCol : stageRow); j++) {
 				hintObj = hintAr[hintIndex] as GameObject;
 				if (STAGE_TYPE == ROW) {
 					tmpMarble = FindMarble(j, i);
@@ -1539,7 +1543,13 @@ public class Game : TactictosScreen {
 		goalMatchedAr.Clear();
 		pointAreaAr.Clear();
 
+		// A twist cut short by a restart or a new stage is dropped with its marbles.
 		firstMarble = null;
+		secondMarble = null;
+		thirdMarble = null;
+		forthMarble = null;
+		isTwisting = false;
+		isStuck = false;
 		sfx_playing = false;
 
 		movesCnt = 0;
@@ -1678,7 +1688,7 @@ public class Game : TactictosScreen {
 		}
 
 		// area_w shrinks to the best distance found, so the closest point wins. With no point in
-		// range, point_x and point_y stay 0.
+		// range, nothing is selected.
 		foreach(Vector3 point in pointAreaAr) {
 			if (Vector3.Distance(point, pointVector) < area_w) {
 				area_w = Vector3.Distance(point, pointVector);
@@ -1686,6 +1696,10 @@ public class Game : TactictosScreen {
 				point_x = point.x;
 				point_y = point.y;
 			}
+		}
+
+		if (area_w >= 100) {
+			return;
 		}
 
 		selectCol = Mathf.RoundToInt((point_x - FAKE_POINT_START_X) / 64f) + addCol;
@@ -1961,6 +1975,19 @@ public class Game : TactictosScreen {
 				
 				rightValue++;
 			}
+		}
+
+		// One point for each 2x2 group, as in SetStage.
+		rightValue = leftValue;
+		upperValue = lowerValue;
+		for (int i = 0; i < stageCol - 1; i++) {
+			for (int j = 0; j < stageRow - 1; j++) {
+				pointAreaAr.Add(new Vector3(rightValue * MARBLE_WIDTH + MARBLE_WIDTH / 2, -(upperValue * MARBLE_WIDTH) - MARBLE_WIDTH / 2, 0));
+
+				upperValue++;
+			}
+			upperValue = lowerValue;
+			rightValue++;
 		}
 
 		// Endless stages have no stored best, so a dash is shown.

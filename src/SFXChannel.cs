@@ -10,9 +10,7 @@ public class SFXChannel : MonoBehaviour {
   }
 
   public AudioClip Add(AudioClip _sfxName){
-    // The clip object is concatenated, so the path uses its ToString text rather than a plain
-    // name.
-    return Resources.Load("Sounds/" + _sfxName) as AudioClip;
+    return Resources.Load("Sounds/SFX/" + _sfxName.name) as AudioClip;
   }
 
   public void Play(string _sfxName, float _volume) {

@@ -512,6 +512,7 @@ public class Tutorial : MonoBehaviour
 
 			this.animationState = 2;
 			this.blinkState = 2;
+			this.blinkElapsed = 0;
 			this.timeElapsed = 0;
 		}
 	}

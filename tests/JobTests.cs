@@ -206,6 +206,13 @@ public class JobTests : Play {
   [Fact]
   public void Game_RestartPauseAndTheMuteButtons() {
     string start = OpenEasyStage(2);
+    // A twist or a bounce cut short by Restart is dropped, and the next twist counts.
+    foreach (int col in new[] { 0, 2 }) {
+      Example.Swipe(col, 0, "RIGHT_DOWN");
+      string replayed = Do("click Restart", "swipe 0 0 RIGHT_DOWN");
+      Assert.Equal(Rules.Turned(Board(start), 0, 0, "RIGHT_DOWN"), Board(replayed));
+      Assert.Equal("  Moves: \"1\"", Line(replayed, "Moves"));
+    }
     string restarted = Do("swipe 0 0 RIGHT_DOWN", "click Restart");
     Assert.Equal(Board(start), Board(restarted));
     Assert.Equal("  Moves: \"0\"", Line(restarted, "Moves"));
@@ -285,6 +292,8 @@ public class JobTests : Play {
     Example.Wait(0.5f);
     sound.PlaySFX("SFX_MARBLE_SPIN");
     Assert.Equal(2, Object.FindObjectsOfType<SFXChannel>().Length);
+    SFXChannel spin = Object.FindObjectsOfType<SFXChannel>().Single(channel => channel.isPlaying);
+    Assert.Equal("SFX_MARBLE_SPIN", spin.Add(spin.audio.clip).name);
 
     sound.MuteSFX();
     sound.PlaySFX("SFX_BUTTON_TAP");
