@@ -41,7 +41,7 @@ public class Marble : MonoBehaviour
 		brightnessSprite.color = new Color(1f, 1f, 1f, 0f);
 
 		GetComponent<PanGesture>().Panned += OnMarblePanned;
-		GetComponent<PanGesture>().PanCompleted += OnMabrlePanComplete;
+		GetComponent<PanGesture>().PanCompleted += OnMarblePanComplete;
 		GetComponent<PressGesture>().Pressed += OnMarbleSelect;
 		GetComponent<FlickGesture>().Flicked += OnRotate;
 
@@ -50,7 +50,7 @@ public class Marble : MonoBehaviour
 		direction = new string[]{"none", "none"};
 	}
 
-	public void SetMarble(int _col, int _row, string _color, Game _temp)
+	public void SetMarble(int _col, int _row, string _color, Game _game)
 	{
 		row = _row;
 		col = _col;
@@ -60,7 +60,7 @@ public class Marble : MonoBehaviour
 		// The Game reference is set only the first time, so later calls cannot replace it.
 		if(this._game == null)
 		{
-			this._game = _temp;
+			this._game = _game;
 		}
 	}
 
@@ -88,9 +88,6 @@ public class Marble : MonoBehaviour
 	void OnMarblePanned (object sender, System.EventArgs eventArgs)
 	{
 		PanGesture gesture = sender as PanGesture;
-		float absX = Mathf.Abs(gesture.LocalDeltaPosition.x);
-		float absY = Mathf.Abs(gesture.LocalDeltaPosition.y);
-
 
 		// The first leg uses the axis with the larger delta. It is only recorded once the delta
 		// goes past SPIN_TOLERANCE in either direction.
@@ -148,9 +145,8 @@ public class Marble : MonoBehaviour
 		}
 	}
 
-	void OnMabrlePanComplete (object sender, System.EventArgs eventArgs)
+	void OnMarblePanComplete (object sender, System.EventArgs eventArgs)
 	{
-		PanGesture gesture = sender as PanGesture;
 		string dirInput = direction[0] + "_" + direction[1];
 
 		
