@@ -33,7 +33,7 @@ public class Game : TactictosScreen {
 	private float selectedMarbleYPos;
 	private Marble secondMarble;
 	private Marble thirdMarble;
-	private Marble forthMarble;
+	private Marble fourthMarble;
 	private float twistPower;
 	private bool isTwisting;
 	private float dx;
@@ -116,7 +116,7 @@ public class Game : TactictosScreen {
 	private bool onTutorial;
 	public Tutorial _tutorial;
 
-	// ADs
+	// Goal Strips
 	public GameObject gumPrefab;
 	private ArrayList gumAr;
 
@@ -173,8 +173,8 @@ public class Game : TactictosScreen {
 
 		switch (brightnessAnimationState) {
 			case 1:
-				float apha_1 = (float)Tweening.CubicEaseIn(brightnessCurrent, 0.0, 1.0, brightnessLength);
-				_brightness.color = new Color(1, 1, 1, apha_1);
+				float alpha_1 = (float)Tweening.CubicEaseIn(brightnessCurrent, 0.0, 1.0, brightnessLength);
+				_brightness.color = new Color(1, 1, 1, alpha_1);
 				// In endless mode the next random stage is loaded behind the full fade; otherwise
 				// the board is moved off screen and the clear panel is shown, marking a new best
 				// when moves are at most the stored best.
@@ -199,8 +199,8 @@ public class Game : TactictosScreen {
 				}
 				break;
 			case 2:
-				float apha_2 = (float)Tweening.CubicEaseIn(brightnessCurrent, 1.0, -1.0, brightnessLength);
-				_brightness.color = new Color(1, 1, 1, apha_2);
+				float alpha_2 = (float)Tweening.CubicEaseIn(brightnessCurrent, 1.0, -1.0, brightnessLength);
+				_brightness.color = new Color(1, 1, 1, alpha_2);
 				if (brightnessElapsed >= brightnessLength) {
 					if (endlessMode) {
 						brightnessAnimationState = 0;
@@ -218,8 +218,8 @@ public class Game : TactictosScreen {
 				}
 				break;
 			case 3:
-				float apha_3 = (float)Tweening.CubicEaseIn(brightnessCurrent, 0.0, 1.0, brightnessLength);
-				_brightness.color = new Color(1, 1, 1, apha_3);
+				float alpha_3 = (float)Tweening.CubicEaseIn(brightnessCurrent, 0.0, 1.0, brightnessLength);
+				_brightness.color = new Color(1, 1, 1, alpha_3);
 				// The board is rebuilt while the overlay is fully opaque, so the swap is hidden.
 				if (brightnessElapsed >= brightnessLength) {
 					_gameSprite.localPosition = new Vector3(0, 0, 0);
@@ -238,8 +238,8 @@ public class Game : TactictosScreen {
 				}
 				break;
 			case 4:
-				float apha_4 = (float)Tweening.CubicEaseIn(brightnessCurrent, 1.0, -1.0, brightnessLength);
-				_brightness.color = new Color(1, 1, 1, apha_4);
+				float alpha_4 = (float)Tweening.CubicEaseIn(brightnessCurrent, 1.0, -1.0, brightnessLength);
+				_brightness.color = new Color(1, 1, 1, alpha_4);
 				if (brightnessElapsed >= brightnessLength) {
 					brightnessAnimationState = 0;
 					brightnessElapsed = 0;
@@ -331,7 +331,6 @@ public class Game : TactictosScreen {
 
 		gumAr = new ArrayList();
 
-		Vector3 marblePosition = new Vector3();
 		for(int i = 0; i < stageRow; i++) {
 			for(int j = 0; j < stageCol; j++) {
 				GameObject tmp_obj = Instantiate(marblePrefab) as GameObject;
@@ -363,7 +362,7 @@ public class Game : TactictosScreen {
 			tmp_snow.Init(540, 960, 0.7f);
 		}
 
-		// Instantiate Ads
+		// Instantiate Goal Strips
 		for (int i = 0; i < 5; i++) {
 			GameObject tmp_gum = Instantiate(gumPrefab) as GameObject;
 			gumAr.Add(tmp_gum);
@@ -402,7 +401,7 @@ public class Game : TactictosScreen {
 		Vector3 moveVector = firstMarble.transform.position;
 		Vector3 moveVector2 = secondMarble.transform.position;
 		Vector3 moveVector3 = thirdMarble.transform.position;
-		Vector3 moveVector4 = forthMarble.transform.position;
+		Vector3 moveVector4 = fourthMarble.transform.position;
 		moveVector.x += _twistPower;
 		moveVector2.y -= _twistPower;
 		moveVector3.y += _twistPower;
@@ -412,17 +411,17 @@ public class Game : TactictosScreen {
 			moveVector.x = firstMarble.startX;
 			moveVector2.y = secondMarble.startY;
 			moveVector3.y = thirdMarble.startY;
-			moveVector4.x = forthMarble.startX;
+			moveVector4.x = fourthMarble.startX;
 		} else if (moveVector.x >= selectedMarbleXPos + 60f) {
 			moveVector.x = firstMarble.destinationX;
 			moveVector2.y = secondMarble.destinationY;
 			moveVector3.y = thirdMarble.destinationY;
-			moveVector4.x = forthMarble.destinationX;
+			moveVector4.x = fourthMarble.destinationX;
 		}
 		firstMarble.transform.position = moveVector;
 		secondMarble.transform.position = moveVector2;
 		thirdMarble.transform.position = moveVector3;
-		forthMarble.transform.position = moveVector4;
+		fourthMarble.transform.position = moveVector4;
 	}
 	
 	/// <summary>
@@ -537,7 +536,7 @@ public class Game : TactictosScreen {
 
 		switch (_direction) {
 			// The first part of each direction name sets which neighbour is secondMarble and the
-			// second part sets thirdMarble; forthMarble is the diagonal.
+			// second part sets thirdMarble; fourthMarble is the diagonal.
 			case "RIGHT_DOWN" :
 				if (tempCol >= (stageCol - 1)) {
 					thirdMarble = FindMarble(tempCol, tempRow + 1);
@@ -548,7 +547,7 @@ public class Game : TactictosScreen {
 				} else {
 					secondMarble = FindMarble(tempCol + 1, tempRow);
 					thirdMarble = FindMarble(tempCol, tempRow + 1);
-					forthMarble = FindMarble(tempCol + 1, tempRow + 1);
+					fourthMarble = FindMarble(tempCol + 1, tempRow + 1);
 				}
 				break;
 			case "RIGHT_UP" :
@@ -561,7 +560,7 @@ public class Game : TactictosScreen {
 				} else {
 					secondMarble = FindMarble(tempCol + 1, tempRow);
 					thirdMarble = FindMarble(tempCol, tempRow - 1);
-					forthMarble = FindMarble(tempCol + 1, tempRow - 1);
+					fourthMarble = FindMarble(tempCol + 1, tempRow - 1);
 				}
 				break;
 			case "LEFT_DOWN" :
@@ -574,7 +573,7 @@ public class Game : TactictosScreen {
 				} else  {
 					secondMarble = FindMarble(tempCol - 1, tempRow);
 					thirdMarble = FindMarble(tempCol, tempRow + 1);
-					forthMarble = FindMarble(tempCol - 1, tempRow + 1);
+					fourthMarble = FindMarble(tempCol - 1, tempRow + 1);
 				}
 				break;
 			case "LEFT_UP" :
@@ -587,7 +586,7 @@ public class Game : TactictosScreen {
 				} else  {
 					secondMarble = FindMarble(tempCol - 1, tempRow);
 					thirdMarble = FindMarble(tempCol, tempRow - 1);
-					forthMarble = FindMarble(tempCol - 1, tempRow - 1);
+					fourthMarble = FindMarble(tempCol - 1, tempRow - 1);
 				}
 				break;
 			case "UP_RIGHT" :
@@ -600,7 +599,7 @@ public class Game : TactictosScreen {
 				} else  {
 					secondMarble = FindMarble(tempCol, tempRow - 1);
 					thirdMarble = FindMarble(tempCol + 1, tempRow);
-					forthMarble = FindMarble(tempCol + 1, tempRow - 1);
+					fourthMarble = FindMarble(tempCol + 1, tempRow - 1);
 				}
 				break;
 			case "UP_LEFT" :
@@ -613,7 +612,7 @@ public class Game : TactictosScreen {
 				} else {
 					secondMarble = FindMarble(tempCol, tempRow - 1);
 					thirdMarble = FindMarble(tempCol - 1, tempRow);
-					forthMarble = FindMarble(tempCol - 1, tempRow - 1);
+					fourthMarble = FindMarble(tempCol - 1, tempRow - 1);
 				}
 				break;
 			case "DOWN_RIGHT" :
@@ -626,7 +625,7 @@ public class Game : TactictosScreen {
 				} else  {
 					secondMarble = FindMarble(tempCol, tempRow + 1);
 					thirdMarble = FindMarble(tempCol + 1, tempRow);
-					forthMarble = FindMarble(tempCol + 1, tempRow + 1);
+					fourthMarble = FindMarble(tempCol + 1, tempRow + 1);
 				}
 				break;
 			case "DOWN_LEFT" :
@@ -639,7 +638,7 @@ public class Game : TactictosScreen {
 				} else {
 					secondMarble = FindMarble(tempCol, tempRow + 1);
 					thirdMarble = FindMarble(tempCol - 1, tempRow);
-					forthMarble = FindMarble(tempCol - 1, tempRow + 1);
+					fourthMarble = FindMarble(tempCol - 1, tempRow + 1);
 				}
 				break;
 		}
@@ -679,11 +678,11 @@ public class Game : TactictosScreen {
 					thirdMarble.fromY = thirdMarble.transform.position.y;
 					thirdMarble.destinationY = MARBLE_WIDTH;
 				}
-				if (forthMarble != null) {
-					forthMarble.fromX = forthMarble.transform.position.x;
-					forthMarble.destinationX = -(MARBLE_WIDTH);
-					forthMarble.fromY = forthMarble.transform.position.y;
-					forthMarble.destinationY = 0f;
+				if (fourthMarble != null) {
+					fourthMarble.fromX = fourthMarble.transform.position.x;
+					fourthMarble.destinationX = -(MARBLE_WIDTH);
+					fourthMarble.fromY = fourthMarble.transform.position.y;
+					fourthMarble.destinationY = 0f;
 				}
 				break;
 			
@@ -707,11 +706,11 @@ public class Game : TactictosScreen {
 					thirdMarble.fromY = thirdMarble.transform.position.y;
 					thirdMarble.destinationY = -(MARBLE_WIDTH);
 				}
-				if (forthMarble != null) {
-					forthMarble.fromX = forthMarble.transform.position.x;
-					forthMarble.destinationX = -(MARBLE_WIDTH);
-					forthMarble.fromY = forthMarble.transform.position.y;
-					forthMarble.destinationY = 0f;
+				if (fourthMarble != null) {
+					fourthMarble.fromX = fourthMarble.transform.position.x;
+					fourthMarble.destinationX = -(MARBLE_WIDTH);
+					fourthMarble.fromY = fourthMarble.transform.position.y;
+					fourthMarble.destinationY = 0f;
 				}
 				break;
 			case "LEFT_DOWN" :
@@ -734,11 +733,11 @@ public class Game : TactictosScreen {
 					thirdMarble.fromY = thirdMarble.transform.position.y;
 					thirdMarble.destinationY = MARBLE_WIDTH;
 				}
-				if (forthMarble != null) {
-					forthMarble.fromX = forthMarble.transform.position.x;
-					forthMarble.destinationX = (MARBLE_WIDTH);
-					forthMarble.fromY = forthMarble.transform.position.y;
-					forthMarble.destinationY = 0f;
+				if (fourthMarble != null) {
+					fourthMarble.fromX = fourthMarble.transform.position.x;
+					fourthMarble.destinationX = (MARBLE_WIDTH);
+					fourthMarble.fromY = fourthMarble.transform.position.y;
+					fourthMarble.destinationY = 0f;
 				}
 				break;
 			case "LEFT_UP" :
@@ -761,11 +760,11 @@ public class Game : TactictosScreen {
 					thirdMarble.fromY = thirdMarble.transform.position.y;
 					thirdMarble.destinationY = -(MARBLE_WIDTH);
 				}
-				if (forthMarble != null) {
-					forthMarble.fromX = forthMarble.transform.position.x;
-					forthMarble.destinationX = (MARBLE_WIDTH);
-					forthMarble.fromY = forthMarble.transform.position.y;
-					forthMarble.destinationY = 0f;
+				if (fourthMarble != null) {
+					fourthMarble.fromX = fourthMarble.transform.position.x;
+					fourthMarble.destinationX = (MARBLE_WIDTH);
+					fourthMarble.fromY = fourthMarble.transform.position.y;
+					fourthMarble.destinationY = 0f;
 				}
 				break;
 			
@@ -789,11 +788,11 @@ public class Game : TactictosScreen {
 					thirdMarble.fromY = thirdMarble.transform.position.y;
 					thirdMarble.destinationY = 0f;
 				}
-				if (forthMarble != null) {
-					forthMarble.fromX = forthMarble.transform.position.x;
-					forthMarble.destinationX = 0f;
-					forthMarble.fromY = forthMarble.transform.position.y;
-					forthMarble.destinationY = -(MARBLE_WIDTH);
+				if (fourthMarble != null) {
+					fourthMarble.fromX = fourthMarble.transform.position.x;
+					fourthMarble.destinationX = 0f;
+					fourthMarble.fromY = fourthMarble.transform.position.y;
+					fourthMarble.destinationY = -(MARBLE_WIDTH);
 				}
 				break;
 			case "UP_LEFT" :
@@ -816,11 +815,11 @@ public class Game : TactictosScreen {
 					thirdMarble.fromY = thirdMarble.transform.position.y;
 					thirdMarble.destinationY = 0f;
 				}
-				if (forthMarble != null) {
-					forthMarble.fromX = forthMarble.transform.position.x;
-					forthMarble.destinationX = 0f;
-					forthMarble.fromY = forthMarble.transform.position.y;
-					forthMarble.destinationY = -(MARBLE_WIDTH);
+				if (fourthMarble != null) {
+					fourthMarble.fromX = fourthMarble.transform.position.x;
+					fourthMarble.destinationX = 0f;
+					fourthMarble.fromY = fourthMarble.transform.position.y;
+					fourthMarble.destinationY = -(MARBLE_WIDTH);
 				}
 				break;
 			case "DOWN_RIGHT" :
@@ -843,11 +842,11 @@ public class Game : TactictosScreen {
 					thirdMarble.fromY = thirdMarble.transform.position.y;
 					thirdMarble.destinationY = 0f;
 				}
-				if (forthMarble != null) {
-					forthMarble.fromX = forthMarble.transform.position.x;
-					forthMarble.destinationX = 0f;
-					forthMarble.fromY = forthMarble.transform.position.y;
-					forthMarble.destinationY = MARBLE_WIDTH;
+				if (fourthMarble != null) {
+					fourthMarble.fromX = fourthMarble.transform.position.x;
+					fourthMarble.destinationX = 0f;
+					fourthMarble.fromY = fourthMarble.transform.position.y;
+					fourthMarble.destinationY = MARBLE_WIDTH;
 				}
 				break;
 			case "DOWN_LEFT" :
@@ -870,11 +869,11 @@ public class Game : TactictosScreen {
 					thirdMarble.fromY = thirdMarble.transform.position.y;
 					thirdMarble.destinationY = 0f;
 				}
-				if (forthMarble != null) {
-					forthMarble.fromX = forthMarble.transform.position.x;
-					forthMarble.destinationX = 0f;
-					forthMarble.fromY = forthMarble.transform.position.y;
-					forthMarble.destinationY = MARBLE_WIDTH;
+				if (fourthMarble != null) {
+					fourthMarble.fromX = fourthMarble.transform.position.x;
+					fourthMarble.destinationX = 0f;
+					fourthMarble.fromY = fourthMarble.transform.position.y;
+					fourthMarble.destinationY = MARBLE_WIDTH;
 				}
 				break;
 		}
@@ -911,7 +910,7 @@ public class Game : TactictosScreen {
 		float current = Mathf.Min(timeElapsed, stateLength);
 
 		if (!isStuck) {
-			// Firt Marble Twist
+			// First Marble Twist
 			float x1 = (float)Tweening.Linear(current, firstMarble.fromX, firstMarble.destinationX, stateLength);
 			float y1 = (float)Tweening.Linear(current, firstMarble.fromY, firstMarble.destinationY, stateLength);
 			firstMarble.transform.position = new Vector3(x1, y1);
@@ -927,9 +926,9 @@ public class Game : TactictosScreen {
 			thirdMarble.transform.position = new Vector3(x3, y3);
 			
 			// Fourth Marble Twist
-			float x4 = (float)Tweening.Linear(current, forthMarble.fromX, forthMarble.destinationX, stateLength);
-			float y4 = (float)Tweening.Linear(current, forthMarble.fromY, forthMarble.destinationY, stateLength);
-			forthMarble.transform.position = new Vector3(x4, y4);
+			float x4 = (float)Tweening.Linear(current, fourthMarble.fromX, fourthMarble.destinationX, stateLength);
+			float y4 = (float)Tweening.Linear(current, fourthMarble.fromY, fourthMarble.destinationY, stateLength);
+			fourthMarble.transform.position = new Vector3(x4, y4);
 			
 			if (timeElapsed >= stateLength) {
 				TwistingComplete();
@@ -956,10 +955,10 @@ public class Game : TactictosScreen {
 						thirdMarble.transform.position = new Vector3(x3, y3);
 					}
 					
-					if (forthMarble != null) {
-						float x4 = (float)Tweening.Linear(current, forthMarble.fromX, forthMarble.destinationX / 2, stateLength / 2);
-						float y4 = (float)Tweening.Linear(current, forthMarble.fromY, forthMarble.destinationY / 2, stateLength / 2);
-						forthMarble.transform.position = new Vector3(x4, y4);
+					if (fourthMarble != null) {
+						float x4 = (float)Tweening.Linear(current, fourthMarble.fromX, fourthMarble.destinationX / 2, stateLength / 2);
+						float y4 = (float)Tweening.Linear(current, fourthMarble.fromY, fourthMarble.destinationY / 2, stateLength / 2);
+						fourthMarble.transform.position = new Vector3(x4, y4);
 					}
 					
 					if (current >= stateLength / 2) {
@@ -987,10 +986,10 @@ public class Game : TactictosScreen {
 						thirdMarble.transform.position = new Vector3(x3, y3);
 					}
 					
-					if (forthMarble != null) {
-						float x4 = (float)Tweening.Linear(current, forthMarble.fromX + forthMarble.destinationX / 2, -forthMarble.destinationX / 2, stateLength / 2);
-						float y4 = (float)Tweening.Linear(current, forthMarble.fromY + forthMarble.destinationY / 2, -forthMarble.destinationY / 2, stateLength / 2);
-						forthMarble.transform.position = new Vector3(x4, y4);
+					if (fourthMarble != null) {
+						float x4 = (float)Tweening.Linear(current, fourthMarble.fromX + fourthMarble.destinationX / 2, -fourthMarble.destinationX / 2, stateLength / 2);
+						float y4 = (float)Tweening.Linear(current, fourthMarble.fromY + fourthMarble.destinationY / 2, -fourthMarble.destinationY / 2, stateLength / 2);
+						fourthMarble.transform.position = new Vector3(x4, y4);
 					}
 					
 					// The snap back to fromX/fromY removes any overshoot from the last frame of
@@ -1009,8 +1008,8 @@ public class Game : TactictosScreen {
 							thirdMarble.transform.position = new Vector3(thirdMarble.fromX, thirdMarble.fromY);
 						}
 						
-						if (forthMarble != null) {
-							forthMarble.transform.position = new Vector3(forthMarble.fromX, forthMarble.fromY);
+						if (fourthMarble != null) {
+							fourthMarble.transform.position = new Vector3(fourthMarble.fromX, fourthMarble.fromY);
 						}
 
 						stuckAnimationID = 0;
@@ -1018,7 +1017,7 @@ public class Game : TactictosScreen {
 						firstMarble = null;
 						secondMarble = null;
 						thirdMarble = null;
-						forthMarble = null;
+						fourthMarble = null;
 
 						isTwisting = false;
 						sfx_playing = false;
@@ -1060,19 +1059,19 @@ public class Game : TactictosScreen {
 		Debug.Log("3rd COL : " + thirdMarble.col);
 		Debug.Log("3rd ROW : " + thirdMarble.row);
 		
-		forthMarble.startX = forthMarble.gameObject.transform.position.x;
-		forthMarble.startY = forthMarble.gameObject.transform.position.y;
-		forthMarble.col = Mathf.RoundToInt(forthMarble.col + forthMarble.destinationX / MARBLE_WIDTH);
-		forthMarble.row = Mathf.RoundToInt(forthMarble.row - forthMarble.destinationY / MARBLE_WIDTH);
-		Debug.Log("4th COL : " + forthMarble.col);
-		Debug.Log("4th ROW : " + forthMarble.row);
+		fourthMarble.startX = fourthMarble.gameObject.transform.position.x;
+		fourthMarble.startY = fourthMarble.gameObject.transform.position.y;
+		fourthMarble.col = Mathf.RoundToInt(fourthMarble.col + fourthMarble.destinationX / MARBLE_WIDTH);
+		fourthMarble.row = Mathf.RoundToInt(fourthMarble.row - fourthMarble.destinationY / MARBLE_WIDTH);
+		Debug.Log("4th COL : " + fourthMarble.col);
+		Debug.Log("4th ROW : " + fourthMarble.row);
 		
 		// Clearing the selection here means the next twist has to begin with a fresh
 		// OnMarbleSelect.
 		firstMarble = null;
 		secondMarble = null;
 		thirdMarble = null;
-		forthMarble = null;
+		fourthMarble = null;
 		
 		// Hints are refreshed before the goal check, so they already show the new colours if the
 		// stage completes.
@@ -1103,7 +1102,7 @@ public class Game : TactictosScreen {
 		firstMarble = FindMarble(targetBtn.col, targetBtn.row);
 		secondMarble = FindMarble(targetBtn.col + 1, targetBtn.row);
 		thirdMarble = FindMarble(targetBtn.col, targetBtn.row + 1);
-		forthMarble = FindMarble(targetBtn.col + 1, targetBtn.row + 1);
+		fourthMarble = FindMarble(targetBtn.col + 1, targetBtn.row + 1);
 	}
 	
 	/// <summary>
@@ -1111,7 +1110,6 @@ public class Game : TactictosScreen {
 	/// matched only when every marble in it has the goal colour.
 	/// </summary>
 	void CheckGoal() {
-		int marbleLength = marbleAr.Count;
 		int goalLength = goalAr.Count;
 		int goalMatchedLength = goalMatchedAr.Count;
 		
@@ -1346,7 +1344,6 @@ public class Game : TactictosScreen {
 				}
 
 				pointAreaAr.Clear();
-				Vector3 _pointArea = new Vector3();
 				
 				for (int i = 0; i < stageCol; i++) {
 					for (int j = 0; j < stageRow; j++) {
@@ -1407,8 +1404,7 @@ public class Game : TactictosScreen {
 						tmpObject.SetActive(true);
 						tmpObject.GetComponent<tk2dSlicedSprite>().SetSprite(goalColor + "_hint");
 						tmpObject.GetComponent<tk2dSlicedSprite>().dimensions = new Vector2((stageCol + 0.5f) * MARBLE_WIDTH, MARBLE_WIDTH);
-						Vector3 tmpPositon = new Vector3(0, -upperValue * MARBLE_WIDTH);
-						tmpObject.transform.localPosition = tmpPositon;
+						tmpObject.transform.localPosition = new Vector3(0, -upperValue * MARBLE_WIDTH);
 						tmpObject.transform.localRotation = Quaternion.Euler(0, 0, 0);
 
 						upperValue++;
@@ -1439,8 +1435,7 @@ public class Game : TactictosScreen {
 						tmpObject.SetActive(true);
 						tmpObject.GetComponent<tk2dSlicedSprite>().SetSprite(goalColor + "_hint");
 						tmpObject.GetComponent<tk2dSlicedSprite>().dimensions = new Vector2((stageRow + 0.5f) * MARBLE_WIDTH, MARBLE_WIDTH);
-						Vector3 tmpPositon = new Vector3(rightValue * MARBLE_WIDTH, 0);
-						tmpObject.transform.localPosition = tmpPositon;
+						tmpObject.transform.localPosition = new Vector3(rightValue * MARBLE_WIDTH, 0);
 						// Column strips are the row strip turned 90 degrees.
 						tmpObject.transform.localRotation = Quaternion.Euler(0, 0, 90);
 
@@ -1524,7 +1519,7 @@ public class Game : TactictosScreen {
 			marble.SetActive(false);
 		}
 		
-		// Deactivate All Kets
+		// Deactivate All Keys
 		foreach(GameObject key in keyAr) {
 			key.SetActive(false);
 		}
@@ -1534,7 +1529,7 @@ public class Game : TactictosScreen {
 			hint.SetActive(false);
 		}
 
-		// Deactivate All ADs
+		// Deactivate All Goal Strips
 		foreach(GameObject gum in gumAr) {
 			gum.SetActive(false);
 		}
@@ -1547,7 +1542,7 @@ public class Game : TactictosScreen {
 		firstMarble = null;
 		secondMarble = null;
 		thirdMarble = null;
-		forthMarble = null;
+		fourthMarble = null;
 		isTwisting = false;
 		isStuck = false;
 		sfx_playing = false;
@@ -1616,8 +1611,6 @@ public class Game : TactictosScreen {
 	}
 	
 	void OnTouchAreaComplete(object sender, System.EventArgs eventArgs) {
-		var touchTarget = sender as PanGesture;
-		
 		onScreenTouch = false;
 	}
 	
@@ -1725,7 +1718,6 @@ public class Game : TactictosScreen {
 		string tmpString = string.Empty;
 		
 		int keyAr_index = 0;
-		GameObject key;
 		string goalColor = string.Empty;
 		
 		float upperValue;
@@ -1736,7 +1728,6 @@ public class Game : TactictosScreen {
 		string[] arrayGoalStage;
 		string[] arrayPuzzleStage;
 		int tmpRandom = 6;
-		int tmpRandom2 = 6;
 		int cnt_color_0 = 0;
 		int cnt_color_1 = 0;
 		int cnt_color_2 = 0;
@@ -1901,11 +1892,10 @@ public class Game : TactictosScreen {
 		}
 
 		/*
-		 * ADs
+		 * Keys and Goal Strips
 		 */
 		GameObject keyTmp;
 		Vector3 keyPosition = new Vector3();
-		Vector3 adPosition = new Vector3();
 
 		rightValue = leftValue;
 		upperValue = lowerValue;
@@ -1936,8 +1926,7 @@ public class Game : TactictosScreen {
 				tmpObject.SetActive(true);
 				tmpObject.GetComponent<tk2dSlicedSprite>().SetSprite(tmp_color_string + "_hint");
 				tmpObject.GetComponent<tk2dSlicedSprite>().dimensions = new Vector2((stageCol + 0.5f) * MARBLE_WIDTH, MARBLE_WIDTH);
-				Vector3 tmpPositon = new Vector3(0, -upperValue * MARBLE_WIDTH);
-				tmpObject.transform.localPosition = tmpPositon;
+				tmpObject.transform.localPosition = new Vector3(0, -upperValue * MARBLE_WIDTH);
 				tmpObject.transform.localRotation = Quaternion.Euler(0, 0, 0);
 
 				upperValue++;
@@ -1969,8 +1958,7 @@ public class Game : TactictosScreen {
 				tmpObject.SetActive(true);
 				tmpObject.GetComponent<tk2dSlicedSprite>().SetSprite(tmp_color_string + "_hint");
 				tmpObject.GetComponent<tk2dSlicedSprite>().dimensions = new Vector2((stageRow + 0.5f) * MARBLE_WIDTH, MARBLE_WIDTH);
-				Vector3 tmpPositon = new Vector3(rightValue * MARBLE_WIDTH, 0);
-				tmpObject.transform.localPosition = tmpPositon;
+				tmpObject.transform.localPosition = new Vector3(rightValue * MARBLE_WIDTH, 0);
 				tmpObject.transform.localRotation = Quaternion.Euler(0, 0, 90);
 				
 				rightValue++;
