@@ -103,8 +103,8 @@ public class StageSelect : TactictosScreen {
         // never outlives its mode.
         var tempAlpha = (float) Tweening.CubicEaseOut(tempTime, 1, -1, stateLength);
         difficultyText.color = new Color(1, 1, 1, tempAlpha);
-        var tempAlpha1 = currentLevelButton.GetComponentInChildren<tk2dSprite>().color;
-        currentLevelButton.GetComponentInChildren<tk2dSprite>().color = new Color(tempAlpha1.r, tempAlpha1.g, tempAlpha1.b, tempAlpha);
+        var tempColor1 = currentLevelButton.GetComponentInChildren<tk2dSprite>().color;
+        currentLevelButton.GetComponentInChildren<tk2dSprite>().color = new Color(tempColor1.r, tempColor1.g, tempColor1.b, tempAlpha);
 
 
         if(level_lock != null) {
@@ -131,8 +131,8 @@ public class StageSelect : TactictosScreen {
       case 2:
         var tempAlpha2 = (float) Tweening.CubicEaseIn(tempTime, 0, 1, stateLength);
         difficultyText.color = new Color(1, 1, 1, tempAlpha2);
-        var tempAlpha3 = currentLevelButton.GetComponentInChildren<tk2dSprite>().color;
-        currentLevelButton.GetComponentInChildren<tk2dSprite>().color = new Color(tempAlpha3.r, tempAlpha3.g, tempAlpha3.b, tempAlpha2);
+        var tempColor3 = currentLevelButton.GetComponentInChildren<tk2dSprite>().color;
+        currentLevelButton.GetComponentInChildren<tk2dSprite>().color = new Color(tempColor3.r, tempColor3.g, tempColor3.b, tempAlpha2);
 
         if(level_lock != null) {
           this.level_lock.color = new Color(1, 1, 1, tempAlpha2);  

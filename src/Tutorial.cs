@@ -292,8 +292,8 @@ public class Tutorial : MonoBehaviour
 					break;
 
 				case 5: // Appear tutorial arrow
-					float arroAppearAlpha = (float)Tweening.Linear(fingerTemp, 0d, 1d, fingerLength);
-					tutorialArrow.color = new Color(1f, 1f, 1f, arroAppearAlpha);
+					float arrowAppearAlpha = (float)Tweening.Linear(fingerTemp, 0d, 1d, fingerLength);
+					tutorialArrow.color = new Color(1f, 1f, 1f, arrowAppearAlpha);
 
 					if(fingerElapsed >= fingerLength)
 					{
@@ -404,8 +404,8 @@ public class Tutorial : MonoBehaviour
 					break;
 					
 				case 15: // Appear tutorial arrow
-					float arroAppearAlpha2 = (float)Tweening.Linear(fingerTemp, 0d, 1d, fingerLength);
-					tutorialArrow.color = new Color(1f, 1f, 1f, arroAppearAlpha2);
+					float arrowAppearAlpha2 = (float)Tweening.Linear(fingerTemp, 0d, 1d, fingerLength);
+					tutorialArrow.color = new Color(1f, 1f, 1f, arrowAppearAlpha2);
 					
 					if(fingerElapsed >= fingerLength)
 					{
