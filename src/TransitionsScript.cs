@@ -88,14 +88,12 @@ public static class Tweening {
   // Modeled after the cubic y = c*(t/d)^3 + b
   public static double CubicEaseIn( double t, double b, double c, double d ) {
     // t/d is the progress fraction; c is the change added to the start value b.
-    double time = c * ( t /= d ) * t * t + b;
-    return time;
+    return c * ( t /= d ) * t * t + b;
   }
 
   // Modeled after the cubic y = c*((t/d - 1)^3 + 1) + b
   public static double CubicEaseOut( double t, double b, double c, double d ) {
-    double time = c * ( ( t = t / d - 1 ) * t * t + 1 ) + b;
-    return time;
+    return c * ( ( t = t / d - 1 ) * t * t + 1 ) + b;
   }
 
   // Modeled after the line y = ( c * t ) / d + b
