@@ -76,15 +76,13 @@ public class Snow : MonoBehaviour {
 		// scaleFactor.
 		float baseScale = random / 2f + scaleFactor;
 
-		float x;
 		float y;
 
-		x = baseScale;
     	// The height is squashed to between 50% and 100% of the width.
     	y = baseScale * (Mathf.Abs(Random.Range(0f, 1f) - 0.5f) + 0.5f);
     			
 		snowSprite.color = new Color(1f, 1f, 1f, opacity);
-		this.gameObject.transform.localScale = new Vector3(x, y);
+		this.gameObject.transform.localScale = new Vector3(baseScale, y);
 	}
 	
 	// Update is called once per frame
